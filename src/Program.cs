@@ -58,12 +58,11 @@ namespace ClassLibrary1
             int totalRows = Conversions.ToInteger(NewLateBinding.LateGet(NewLateBinding.LateGet(worksheet.Cells[worksheet.Rows.Count, "E"], null, "End", new object[] { XlDirection.xlUp }, null, null, null), null, "Row", new object[0], null, null, null));
             string rollFolderPath = string.Empty; // Для зберігання шляху до папки з 'Roll'
 
-            // Row 1 is the header, so data starts at row 2. With a last row of 11, progress runs
-            // from 1/11 (9%) to 10/11 (91%) and never shows 100%.
+            // Row 1 is the header, so data starts at row 2.
             for (int row = 2; row <= totalRows; row++)
             {
                 // Показуємо прогрес у консолі
-                UpdateProgress(row - 1, totalRows);
+                UpdateProgress(row - 1, totalRows - 1);
 
                 // An empty F cell gives an empty keyword. IndexOf with an empty string returns 0,
                 // so the first file found matches.
@@ -120,7 +119,7 @@ namespace ClassLibrary1
             for (int row = 2; row <= totalRows; row++)
             {
                 // Показуємо прогрес у консолі
-                UpdateProgress(row - 1, totalRows);
+                UpdateProgress(row - 1, totalRows - 1);
 
                 string keyword = Conversions.ToString(NewLateBinding.LateGet(worksheet.Cells[row, "F"], null, "Value", new object[0], null, null, null));
 
@@ -159,7 +158,7 @@ namespace ClassLibrary1
             for (int row = 2; row <= totalRows; row++)
             {
                 // Показуємо прогрес у консолі
-                UpdateProgress(row - 1, totalRows);
+                UpdateProgress(row - 1, totalRows - 1);
 
                 string keyword = Conversions.ToString(NewLateBinding.LateGet(worksheet.Cells[row, "F"], null, "Value", new object[0], null, null, null));
                 string targetFolder = Path.Combine(resultsFolder, Conversions.ToString(NewLateBinding.LateGet(worksheet.Cells[row, "C"], null, "Value", new object[0], null, null, null)));

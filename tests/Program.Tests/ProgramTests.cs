@@ -69,8 +69,9 @@ namespace ClassLibrary1.Tests
             MakeControl(new[] { "A", "alpha", "" }, new[] { "", "beta", "" });
             MakeFiles("p1/alpha_1.xml", "p1/deep/alpha_2.xml", "p2/beta.xml", "p2/beta.pdf");
 
-            Run(Answers(1) + "n\n");
+            string output = Run(Answers(1) + "n\n");
 
+            Assert.Contains("Прогрес: 100%", output);
             Assert.Single(Files(Path.Combine(Results, "A")));
             Assert.Equal(new[] { "beta.xml" }, Files(Results));
         }
