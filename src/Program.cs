@@ -13,6 +13,7 @@ namespace ClassLibrary1
         /// Returns the first file in folderPath or its subfolders whose name holds keyword,
         /// ignoring case, or an empty string if none does. The search is by substring, so keyword
         /// "A1" also matches "A10.xml".
+        /// A null or empty keyword matches no file.
         /// </summary>
         public static string SearchFileRecursive(string folderPath, string keyword, string fileExt)
         {
@@ -21,7 +22,7 @@ namespace ClassLibrary1
             for (int i = 0; i < files.Length; i = checked(i + 1))
             {
                 string filePath = files[i];
-                if (Path.GetFileName(filePath).IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0)
+                if (!string.IsNullOrEmpty(keyword) && Path.GetFileName(filePath).IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     return filePath;
                 }
@@ -37,7 +38,7 @@ namespace ClassLibrary1
             for (int i = 0; i < files.Length; i = checked(i + 1))
             {
                 string filePath = files[i];
-                if (Path.GetFileName(filePath).IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0)
+                if (!string.IsNullOrEmpty(keyword) && Path.GetFileName(filePath).IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     foundFiles.Add(filePath);
                 }
@@ -49,136 +50,176 @@ namespace ClassLibrary1
         {
             // Ініціалізація Excel додатку
             Microsoft.Office.Interop.Excel.Application excelApp = new Microsoft.Office.Interop.Excel.Application();
-            Microsoft.Office.Interop.Excel.Workbook workbook = excelApp.Workbooks.Open(controlFilePath, ReadOnly: true);
-            Microsoft.Office.Interop.Excel.Worksheet worksheet = (Microsoft.Office.Interop.Excel.Worksheet)workbook.Sheets["Point"];
-
-            // Finds the last used row by jumping up from the sheet's bottom cell in column E, like
-            // Ctrl+Up. If E holds only a header, this gives 1 and the loop does nothing. Blank
-            // cells in E below the last filled one are never reached.
-            int totalRows = Conversions.ToInteger(NewLateBinding.LateGet(NewLateBinding.LateGet(worksheet.Cells[worksheet.Rows.Count, "E"], null, "End", new object[] { XlDirection.xlUp }, null, null, null), null, "Row", new object[0], null, null, null));
-            string rollFolderPath = string.Empty; // Для зберігання шляху до папки з 'Roll'
-
-            // Row 1 is the header, so data starts at row 2.
-            for (int row = 2; row <= totalRows; row++)
+            // Close and Quit run in finally blocks, so an exception below leaves no hidden Excel
+            // process holding the control file open.
+            try
             {
-                // Показуємо прогрес у консолі
-                UpdateProgress(row - 1, totalRows - 1);
-
-                // An empty F cell gives an empty keyword. IndexOf with an empty string returns 0,
-                // so the first file found matches.
-                string keyword = Conversions.ToString(NewLateBinding.LateGet(worksheet.Cells[row, "F"], null, "Value", new object[0], null, null, null));
-                // Column C names a subfolder under resultsFolder. An empty cell gives an empty
-                // string, so the copy lands in resultsFolder itself.
-                string targetFolder = Path.Combine(resultsFolder, Conversions.ToString(NewLateBinding.LateGet(worksheet.Cells[row, "C"], null, "Value", new object[0], null, null, null)));
-
-                // Перевіряємо, чи є папка для копіювання 'Roll'
-                if (Operators.ConditionalCompareObjectEqual(NewLateBinding.LateGet(worksheet.Cells[row, "G"], null, "Value", new object[0], null, null, null), "Roll", false))
+                Microsoft.Office.Interop.Excel.Workbook workbook = excelApp.Workbooks.Open(controlFilePath, ReadOnly: true);
+                try
                 {
-                    // The returned path is thrown away here. Only the first 'Roll' row asks for a
-                    // folder, because the prompt is skipped once rollFolderPath is set, and files
-                    // still go to the column C folder.
-                    GetRollFolder(ref rollFolderPath);
+                    Microsoft.Office.Interop.Excel.Worksheet worksheet = (Microsoft.Office.Interop.Excel.Worksheet)workbook.Sheets["Point"];
+
+                    // Finds the last used row by jumping up from the sheet's bottom cell in column E, like
+                    // Ctrl+Up. If E holds only a header, this gives 1 and the loop does nothing. Blank
+                    // cells in E below the last filled one are never reached.
+                    int totalRows = Conversions.ToInteger(NewLateBinding.LateGet(NewLateBinding.LateGet(worksheet.Cells[worksheet.Rows.Count, "E"], null, "End", new object[] { XlDirection.xlUp }, null, null, null), null, "Row", new object[0], null, null, null));
+                    string rollFolderPath = string.Empty; // Для зберігання шляху до папки з 'Roll'
+
+                    // Row 1 is the header, so data starts at row 2.
+                    for (int row = 2; row <= totalRows; row++)
+                    {
+                        // Показуємо прогрес у консолі
+                        UpdateProgress(row - 1, totalRows - 1);
+
+                        // An empty F cell gives a null keyword, which matches no file, so the row copies
+                        // nothing.
+                        string keyword = Conversions.ToString(NewLateBinding.LateGet(worksheet.Cells[row, "F"], null, "Value", new object[0], null, null, null));
+                        // Column C names a subfolder under resultsFolder. An empty cell gives an empty
+                        // string, so the copy lands in resultsFolder itself.
+                        string targetFolder = Path.Combine(resultsFolder, Conversions.ToString(NewLateBinding.LateGet(worksheet.Cells[row, "C"], null, "Value", new object[0], null, null, null)) ?? string.Empty);
+
+                        // Перевіряємо, чи є папка для копіювання 'Roll'
+                        if (Operators.ConditionalCompareObjectEqual(NewLateBinding.LateGet(worksheet.Cells[row, "G"], null, "Value", new object[0], null, null, null), "Roll", false))
+                        {
+                            // The returned path is thrown away here. Only the first 'Roll' row asks for a
+                            // folder, because the prompt is skipped once rollFolderPath is set, and files
+                            // still go to the column C folder.
+                            GetRollFolder(ref rollFolderPath);
+                        }
+
+                        // Must run before File.Copy, which does not create missing folders. It does
+                        // nothing if the folder already exists.
+                        Directory.CreateDirectory(targetFolder);
+                        // Only the first match in directory listing order is copied. Other files whose
+                        // names hold the keyword are ignored.
+                        string filePath = SearchFileRecursive(projectsFolder, keyword, "xml");
+
+                        if (!string.IsNullOrEmpty(filePath))
+                        {
+                            // Overwrites any file with the same name, so if two rows match one name, the
+                            // later row wins.
+                            File.Copy(filePath, Path.Combine(targetFolder, Path.GetFileName(filePath)), true);
+                            Console.WriteLine($"Файл {Path.GetFileName(filePath)} успішно скопійовано до {targetFolder}");
+                        }
+                        else
+                        {
+                            Console.WriteLine($"Файл з ключовим словом {keyword} не знайдено у {projectsFolder}");
+                        }
+                    }
                 }
-
-                // Must run before File.Copy, which does not create missing folders. It does
-                // nothing if the folder already exists.
-                Directory.CreateDirectory(targetFolder);
-                // Only the first match in directory listing order is copied. Other files whose
-                // names hold the keyword are ignored.
-                string filePath = SearchFileRecursive(projectsFolder, keyword, "xml");
-
-                if (!string.IsNullOrEmpty(filePath))
+                finally
                 {
-                    // Overwrites any file with the same name, so if two rows match one name, the
-                    // later row wins.
-                    File.Copy(filePath, Path.Combine(targetFolder, Path.GetFileName(filePath)), true);
-                    Console.WriteLine($"Файл {Path.GetFileName(filePath)} успішно скопійовано до {targetFolder}");
-                }
-                else
-                {
-                    Console.WriteLine($"Файл з ключовим словом {keyword} не знайдено у {projectsFolder}");
+                    // Closing without saving leaves the control file unchanged.
+                    workbook.Close(false);
                 }
             }
-
-            // Closing without saving leaves the control file unchanged. If anything above throws,
-            // neither this nor Quit runs.
-            workbook.Close(false);
-            excelApp.Quit();
+            finally
+            {
+                excelApp.Quit();
+            }
         }
 
         public static void XMLCopyInFolderModule(string controlFilePath, string projectsFolder, string resultsFolder)
         {
             // Ініціалізація Excel додатку
             Microsoft.Office.Interop.Excel.Application excelApp = new Microsoft.Office.Interop.Excel.Application();
-            Microsoft.Office.Interop.Excel.Workbook workbook = excelApp.Workbooks.Open(controlFilePath, ReadOnly: true);
-            Microsoft.Office.Interop.Excel.Worksheet worksheet = (Microsoft.Office.Interop.Excel.Worksheet)workbook.Sheets["Point"];
-
-            int totalRows = Conversions.ToInteger(NewLateBinding.LateGet(NewLateBinding.LateGet(worksheet.Cells[worksheet.Rows.Count, "E"], null, "End", new object[] { XlDirection.xlUp }, null, null, null), null, "Row", new object[0], null, null, null));
-            string rollFolderPath = string.Empty; // Для зберігання шляху до папки з 'Roll'
-
-            for (int row = 2; row <= totalRows; row++)
+            try
             {
-                // Показуємо прогрес у консолі
-                UpdateProgress(row - 1, totalRows - 1);
-
-                string keyword = Conversions.ToString(NewLateBinding.LateGet(worksheet.Cells[row, "F"], null, "Value", new object[0], null, null, null));
-
-                // Перевіряємо, чи є папка для копіювання 'Roll'
-                string targetFolder = Operators.ConditionalCompareObjectEqual(NewLateBinding.LateGet(worksheet.Cells[row, "G"], null, "Value", new object[0], null, null, null), "Roll", false) ?
-                               GetRollFolder(ref rollFolderPath) :
-                               resultsFolder;
-
-                string filePath = SearchFileRecursive(projectsFolder, keyword, "xml");
-
-                if (!string.IsNullOrEmpty(filePath))
+                Microsoft.Office.Interop.Excel.Workbook workbook = excelApp.Workbooks.Open(controlFilePath, ReadOnly: true);
+                try
                 {
-                    File.Copy(filePath, Path.Combine(targetFolder, Path.GetFileName(filePath)), true);
-                    Console.WriteLine($"Файл {Path.GetFileName(filePath)} успішно скопійовано до {targetFolder}");
+                    Microsoft.Office.Interop.Excel.Worksheet worksheet = (Microsoft.Office.Interop.Excel.Worksheet)workbook.Sheets["Point"];
+
+                    int totalRows = Conversions.ToInteger(NewLateBinding.LateGet(NewLateBinding.LateGet(worksheet.Cells[worksheet.Rows.Count, "E"], null, "End", new object[] { XlDirection.xlUp }, null, null, null), null, "Row", new object[0], null, null, null));
+                    string rollFolderPath = string.Empty; // Для зберігання шляху до папки з 'Roll'
+
+                    for (int row = 2; row <= totalRows; row++)
+                    {
+                        // Показуємо прогрес у консолі
+                        UpdateProgress(row - 1, totalRows - 1);
+
+                        string keyword = Conversions.ToString(NewLateBinding.LateGet(worksheet.Cells[row, "F"], null, "Value", new object[0], null, null, null));
+
+                        // Перевіряємо, чи є папка для копіювання 'Roll'
+                        string targetFolder = Operators.ConditionalCompareObjectEqual(NewLateBinding.LateGet(worksheet.Cells[row, "G"], null, "Value", new object[0], null, null, null), "Roll", false) ?
+                                       GetRollFolder(ref rollFolderPath) :
+                                       resultsFolder;
+
+                        string filePath = SearchFileRecursive(projectsFolder, keyword, "xml");
+
+                        if (!string.IsNullOrEmpty(filePath))
+                        {
+                            // File.Copy does not create missing folders. An empty 'Roll' answer names
+                            // no folder, and the file goes to the working folder.
+                            if (!string.IsNullOrEmpty(targetFolder))
+                            {
+                                Directory.CreateDirectory(targetFolder);
+                            }
+                            File.Copy(filePath, Path.Combine(targetFolder, Path.GetFileName(filePath)), true);
+                            Console.WriteLine($"Файл {Path.GetFileName(filePath)} успішно скопійовано до {targetFolder}");
+                        }
+                        else
+                        {
+                            Console.WriteLine($"Файл з ключовим словом {keyword} не знайдено у {projectsFolder}");
+                        }
+                    }
                 }
-                else
+                finally
                 {
-                    Console.WriteLine($"Файл з ключовим словом {keyword} не знайдено у {projectsFolder}");
+                    workbook.Close(false);
                 }
             }
-
-            workbook.Close(false);
-            excelApp.Quit();
+            finally
+            {
+                excelApp.Quit();
+            }
         }
 
         public static void XMLWithExcelAndPDFModule(string controlFilePath, string projectsFolder, string resultsFolder)
         {
             // Ініціалізація Excel додатку
             Microsoft.Office.Interop.Excel.Application excelApp = new Microsoft.Office.Interop.Excel.Application();
-            Microsoft.Office.Interop.Excel.Workbook workbook = excelApp.Workbooks.Open(controlFilePath, ReadOnly: true);
-            Microsoft.Office.Interop.Excel.Worksheet worksheet = (Microsoft.Office.Interop.Excel.Worksheet)workbook.Sheets["Point"];
-
-            int totalRows = Conversions.ToInteger(NewLateBinding.LateGet(NewLateBinding.LateGet(worksheet.Cells[worksheet.Rows.Count, "E"], null, "End", new object[] { XlDirection.xlUp }, null, null, null), null, "Row", new object[0], null, null, null));
-            string rollFolderPath = string.Empty; // Для зберігання шляху до папки з 'Roll'
-
-            for (int row = 2; row <= totalRows; row++)
+            try
             {
-                // Показуємо прогрес у консолі
-                UpdateProgress(row - 1, totalRows - 1);
-
-                string keyword = Conversions.ToString(NewLateBinding.LateGet(worksheet.Cells[row, "F"], null, "Value", new object[0], null, null, null));
-                string targetFolder = Path.Combine(resultsFolder, Conversions.ToString(NewLateBinding.LateGet(worksheet.Cells[row, "C"], null, "Value", new object[0], null, null, null)));
-
-                // Перевіряємо, чи є папка для копіювання 'Roll'
-                if (Operators.ConditionalCompareObjectEqual(NewLateBinding.LateGet(worksheet.Cells[row, "G"], null, "Value", new object[0], null, null, null), "Roll", false))
+                Microsoft.Office.Interop.Excel.Workbook workbook = excelApp.Workbooks.Open(controlFilePath, ReadOnly: true);
+                try
                 {
-                    GetRollFolder(ref rollFolderPath);
+                    Microsoft.Office.Interop.Excel.Worksheet worksheet = (Microsoft.Office.Interop.Excel.Worksheet)workbook.Sheets["Point"];
+
+                    int totalRows = Conversions.ToInteger(NewLateBinding.LateGet(NewLateBinding.LateGet(worksheet.Cells[worksheet.Rows.Count, "E"], null, "End", new object[] { XlDirection.xlUp }, null, null, null), null, "Row", new object[0], null, null, null));
+                    string rollFolderPath = string.Empty; // Для зберігання шляху до папки з 'Roll'
+
+                    for (int row = 2; row <= totalRows; row++)
+                    {
+                        // Показуємо прогрес у консолі
+                        UpdateProgress(row - 1, totalRows - 1);
+
+                        string keyword = Conversions.ToString(NewLateBinding.LateGet(worksheet.Cells[row, "F"], null, "Value", new object[0], null, null, null));
+                        string targetFolder = Path.Combine(resultsFolder, Conversions.ToString(NewLateBinding.LateGet(worksheet.Cells[row, "C"], null, "Value", new object[0], null, null, null)) ?? string.Empty);
+
+                        // Перевіряємо, чи є папка для копіювання 'Roll'
+                        if (Operators.ConditionalCompareObjectEqual(NewLateBinding.LateGet(worksheet.Cells[row, "G"], null, "Value", new object[0], null, null, null), "Roll", false))
+                        {
+                            GetRollFolder(ref rollFolderPath);
+                        }
+
+                        Directory.CreateDirectory(targetFolder);
+
+                        // Копіювання файлів XML, Excel, та PDF
+                        CopyFileType(projectsFolder, targetFolder, keyword, "xml");
+                        CopyFileType(projectsFolder, targetFolder, keyword, "xlsx");
+                        CopyAllFilesWithKeyword(projectsFolder, targetFolder, keyword, "pdf");
+                    }
                 }
-
-                Directory.CreateDirectory(targetFolder);
-
-                // Копіювання файлів XML, Excel, та PDF
-                CopyFileType(projectsFolder, targetFolder, keyword, "xml");
-                CopyFileType(projectsFolder, targetFolder, keyword, "xlsx");
-                CopyAllFilesWithKeyword(projectsFolder, targetFolder, keyword, "pdf");
+                finally
+                {
+                    workbook.Close(false);
+                }
             }
-
-            workbook.Close(false);
-            excelApp.Quit();
+            finally
+            {
+                excelApp.Quit();
+            }
         }
 
         public static void CopyFileType(string projectsFolder, string destFolder, string keyword, string fileType)
@@ -244,9 +285,9 @@ namespace ClassLibrary1
                 Console.WriteLine("2. XMLCopyInFolderModule");
                 Console.WriteLine("3. XMLWithExcelAndPDFModule");
 
-                // Text that is not a number throws here and ends the program. Whole numbers other
-                // than 1–3 reach the default case.
-                int moduleChoice = Convert.ToInt32(Console.ReadLine());
+                // Text that is not a whole number gives 0. Like other numbers than 1–3, it reaches
+                // the default case.
+                int.TryParse(Console.ReadLine(), out int moduleChoice);
 
                 // Введення шляхів
                 Console.WriteLine("Виберіть файл Control (введіть шлях до Excel файлу):");

@@ -87,8 +87,8 @@ namespace Microsoft.Office.Interop.Excel
 
         public int Row => range.RangeAddress.FirstAddress.RowNumber;
 
-        // Text as a string, a number as a double, an empty cell as an empty string.
-        public object Value => range.FirstCell().Value;
+        // Text as a string, a number as a double, an empty cell as null, as in Excel.
+        public object Value => range.FirstCell().IsEmpty() ? null : range.FirstCell().Value;
 
         // Like Ctrl+Up from an empty cell: the last filled cell of the column at or above this
         // one, or row 1 when there is none.

@@ -17,7 +17,6 @@ namespace ClassLibrary1.Tests
         public ProgramTests()
         {
             Directory.CreateDirectory(Results);
-            Directory.CreateDirectory(Roll);
         }
 
         public void Dispose() => Directory.Delete(dir, true);
@@ -79,6 +78,7 @@ namespace ClassLibrary1.Tests
         [Fact]
         public void Module2CopiesIntoResultsAndRollRowsIntoFolderAskedOnce()
         {
+            Directory.Delete(Results);
             MakeControl(new[] { "A", "alpha", "" }, new[] { "B", "beta", "Roll" }, new[] { "", "gamma", "Roll" });
             MakeFiles("alpha.xml", "beta.xml", "gamma.xml");
 
@@ -92,18 +92,19 @@ namespace ClassLibrary1.Tests
         [Fact]
         public void Module3CopiesXmlXlsxAndAllPdfsIntoColumnCFolder()
         {
-            MakeControl(new[] { "B", "gamma", "" });
+            MakeControl(new[] { "B", "gamma", "" }, new[] { "", "delta", "" });
             MakeFiles("p/gamma.xml", "p/gamma.xlsx", "p/gamma_a.pdf", "q/deep/gamma_b.pdf", "q/delta.pdf");
 
             Run(Answers(3) + "n\n");
 
             Assert.Equal(new[] { "gamma.xlsx", "gamma.xml", "gamma_a.pdf", "gamma_b.pdf" }, Files(Path.Combine(Results, "B")));
+            Assert.Equal(new[] { "delta.pdf" }, Files(Results));
         }
 
         [Fact]
-        public void MenuRejectsOtherNumbersAndRunsAgainOnYes()
+        public void MenuRejectsOtherChoicesAndRunsAgainOnYes()
         {
-            string output = Run("7\na\nb\nc\ny\n0\na\nb\nc\nn\n");
+            string output = Run("7\na\nb\nc\ny\nx\na\nb\nc\nn\n");
 
             Assert.Equal(2, output.Split('\n').Count(l => l.Contains("Невірний вибір програми.")));
             Assert.EndsWith("Програма завершила роботу." + Environment.NewLine, output);
@@ -116,12 +117,13 @@ namespace ClassLibrary1.Tests
 
             Assert.Equal(Path.Combine(Projects, "x/deep/OLD_Abc_v2.xml"), Program.SearchFileRecursive(Projects, "aBC", "xml"));
             Assert.Equal(2, Program.SearchFilesWithKeyword(Projects, "ABC", "pdf").Count);
+            Assert.Empty(Program.SearchFilesWithKeyword(Projects, null, "pdf"));
         }
 
         [Fact]
-        public void KeywordThatMatchesNothingCopiesNothing()
+        public void KeywordThatMatchesNothingOrIsEmptyCopiesNothing()
         {
-            MakeControl(new[] { "", "zzz", "" });
+            MakeControl(new[] { "", "zzz", "" }, new[] { "", "", "" });
             MakeFiles("alpha.xml");
 
             string output = Run(Answers(2) + "n\n");
