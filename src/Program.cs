@@ -256,7 +256,7 @@ namespace ClassLibrary1
             // The carriage return sends the cursor back to the start of the line, so the next
             // percentage writes over this one. Any WriteLine in between leaves the old value on
             // its own line.
-            Console.Write($"Прогрес: {Math.Round(progress)}% {"\r"}"); // Виводимо відсоток прогресу
+            Console.Write($"Прогрес: {Math.Round(progress)}% \r"); // Виводимо відсоток прогресу
         }
 
         public static string GetRollFolder(ref string rollFolderPath)
